@@ -92,8 +92,8 @@ namespace oneport_hotplug
                         for (int k = 0; k < funcmax; k++)
                         {
                             // Packs bus, slot and function into the address passed to GetCfgVal.
-                            // For example, bus 1, slot 2, function 3 gives 256 + 64 + 3 = 323.
-                            Device = (i << 8) + (j << 5) + k;
+                            // For example, bus 1, slot 2, function 3 gives 256 + 16 + 3 = 275.
+                            Device = (i << 8) + (j << 3) + k;
                             // Reads the dword at offset 0x08 and keeps bits 16-23; the next line
                             // keeps bits 24-31.
                             classcode = (int)(((GetCfgVal((uint)Device, (uint)0x08)) >> 16) & 0xFF);

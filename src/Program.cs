@@ -42,7 +42,7 @@ namespace oneport_hotplug
             long value = Int64.Parse(args[3]);
             string f_Vendor_Dev_ID = "";
 
-            if (!(InitializeWinIo()))
+            if (!InitializeWinIo())
             {
                 Console.WriteLine("InitializeWinIo fail");
                 return -1;
@@ -96,8 +96,8 @@ namespace oneport_hotplug
                             Device = (i << 8) + (j << 3) + k;
                             // Reads the dword at offset 0x08 and keeps bits 16-23; the next line
                             // keeps bits 24-31.
-                            classcode = (int)(((GetCfgVal((uint)Device, (uint)0x08)) >> 16) & 0xFF);
-                            header = (int)(((GetCfgVal((uint)Device, (uint)0x08)) >> 24) & 0xFF);
+                            classcode = (int)((GetCfgVal((uint)Device, 0x08) >> 16) & 0xFF);
+                            header = (int)((GetCfgVal((uint)Device, 0x08) >> 24) & 0xFF);
 
                             // Skips a value whose decimal text already appears anywhere in the
                             // list, including inside a longer number.
@@ -125,7 +125,7 @@ namespace oneport_hotplug
             // returns the value written.
             if (mode == 1)
             {
-                if ((long)SetCfgVal((uint)bus, (uint)offset, (uint)value) != value)
+                if (SetCfgVal((uint)bus, (uint)offset, (uint)value) != value)
                 {
                     ShutdownWinIo();
                     return -1;

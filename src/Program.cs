@@ -40,7 +40,7 @@ namespace oneport_hotplug
             long bus = Int64.Parse(args[1]);
             long offset = Int64.Parse(args[2]);
             long value = Int64.Parse(args[3]);
-            string f_Vendor_Dev_ID = "";
+            string addresses = "";
 
             if (!InitializeWinIo())
             {
@@ -50,8 +50,8 @@ namespace oneport_hotplug
 
             if (mode == 0)
             {
-                int classcode = 0;
-                int header = 0;
+                int subclass = 0;
+                int baseclass = 0;
                 int Device;
                 int topbusmax;
                 int slotmax;
@@ -96,27 +96,27 @@ namespace oneport_hotplug
                             Device = (i << 8) + (j << 3) + k;
                             // Reads the dword at offset 0x08 and keeps bits 16-23; the next line
                             // keeps bits 24-31.
-                            classcode = (int)((GetCfgVal((uint)Device, 0x08) >> 16) & 0xFF);
-                            header = (int)((GetCfgVal((uint)Device, 0x08) >> 24) & 0xFF);
+                            subclass = (int)((GetCfgVal((uint)Device, 0x08) >> 16) & 0xFF);
+                            baseclass = (int)((GetCfgVal((uint)Device, 0x08) >> 24) & 0xFF);
 
                             // Skips a value whose decimal text already appears anywhere in the
                             // list, including inside a longer number.
-                            if (f_Vendor_Dev_ID.IndexOf(Device.ToString()) == -1)
+                            if (addresses.IndexOf(Device.ToString()) == -1)
                             {
-                                if (classcode == 0x08 && header == 0x01)
+                                if (subclass == 0x08 && baseclass == 0x01)
                                 {
-                                    if (f_Vendor_Dev_ID != "")
+                                    if (addresses != "")
                                     {
-                                        f_Vendor_Dev_ID += ",";
+                                        addresses += ",";
                                     }
-                                    f_Vendor_Dev_ID += Device.ToString();
+                                    addresses += Device.ToString();
                                 }
                             }
                         }
                     }
                 }
 
-                Console.Write(f_Vendor_Dev_ID);
+                Console.Write(addresses);
                 ShutdownWinIo();
                 return 0;
             }
